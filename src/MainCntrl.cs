@@ -905,6 +905,7 @@ public class MainCntrl : MonoBehaviour {
             this.prevBullets = new List<int>();
             // A new handler means a new, empty object manager for the next session.
             this.hgomUnity = new HandleGameObjectManagerUnity(this);
+            this.GetGOM().SetSerializationHandler(this.hgosUnity);
             this.sprenGravity.Stop();
             this.sprenBoost.Stop();
             this.sprenRedFlash.Stop();

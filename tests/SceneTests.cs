@@ -106,9 +106,15 @@ public class SceneTests {
     }
 
     [Fact]
-    public void Messages_ChangeStateTakes0To7AndNothingElse_HudPadsScore_KeyRReports() {
+    public void Messages_AddArenaAndChangeStateTakes0To7AndNothingElse_HudPadsScore_KeyRReports() {
         ExampleHost host = new ExampleHost("127.0.0.1", 1);
         MainCntrl mc = host.mainCntrl;
+        GameObject arena = mc.arenaGowu.GetInstance();
+        mc.AddMessage(new MethodMessageWrapper("AddArenaToScene", new object[0]));
+        host.Command("frames 1");
+        Assert.DoesNotContain(arena, GameObject.scene);
+        Assert.Contains(mc.arenaGowu.GetInstance(), GameObject.scene);
+
         mc.AddMessage(ChangeState(3));
         host.Command("frames 1");
         Assert.Equal(MainCntrl.GameState.STATE_IN_GAME, mc.gameStateCurrent);

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityEngine;
 using UnityEngine.UI;
 using com.middlemind.Eds3;
@@ -67,6 +69,8 @@ public class MainCntrl : MonoBehaviour {
     /// of each Update, so scene changes always happen on the main thread.
     /// </summary>
     private List<MethodMessageWrapper> messageQueue = null;
+    // AddMessage runs on the network thread, so adding and taking the head share this lock.
+    private object messageQueueLock = new object();
     private List<Hit> bulletHits = null;
     private HandleGameObjectManagerUnity hgomUnity = null;
     private HandleDebugOutUnity hdoUnity = null;
@@ -230,10 +234,12 @@ public class MainCntrl : MonoBehaviour {
             this.menuHud.GetComponent<MenuHUD>().SetMainCntrl(this);
 
             // The editor hooks make leaving play mode or pausing in the editor stop or pause the
-            // network client the same way a player build does. Because of these hooks, this file
-            // only compiles inside the editor.
+            // network client the same way a player build does. A player build has no editor, so
+            // they are compiled only inside it.
+#if UNITY_EDITOR
             EditorApplication.playModeStateChanged += this.EditorApplication_PlayModeStateChanged;
             EditorApplication.pauseStateChanged += this.EditorApplication_PauseStateChanged;
+#endif
 
             this.sprenGravity = new SprenIncrement();
             this.sprenBoost = new SprenIncrement();
@@ -269,11 +275,16 @@ public class MainCntrl : MonoBehaviour {
             return;
         }
         if (this.messageQueue != null) {
-            // Always take the head of the list so order is kept. A handler may swap messageQueue
-            // for a new list during ChangeState; the loop then continues on the new list.
+            // Always take the head of the list so order is kept. The head is removed before it is
+            // handled, because a handler may swap messageQueue for a new list during ChangeState;
+            // the loop then continues on the new list.
             while (this.messageQueue.Count > 0) {
-                this.HandleMessage(this.messageQueue[0]);
-                this.messageQueue.RemoveAt(0);
+                MethodMessageWrapper mmw = null;
+                lock (this.messageQueueLock) {
+                    mmw = this.messageQueue[0];
+                    this.messageQueue.RemoveAt(0);
+                }
+                this.HandleMessage(mmw);
             }
         }
 
@@ -958,7 +969,9 @@ public class MainCntrl : MonoBehaviour {
         if (mmw == null) {
             return;
         }
-        this.messageQueue.Add(mmw);
+        lock (this.messageQueueLock) {
+            this.messageQueue.Add(mmw);
+        }
     }
 
     void HandleMessage(MethodMessageWrapper mmw) {
@@ -1033,6 +1046,15 @@ public class MainCntrl : MonoBehaviour {
         }
     }
 
+#if UNITY_EDITOR
+    /// <summary>
+    /// The editor's events are static and outlive this object, so its handlers leave with it.
+    /// </summary>
+    void OnDestroy() {
+        EditorApplication.playModeStateChanged -= this.EditorApplication_PlayModeStateChanged;
+        EditorApplication.pauseStateChanged -= this.EditorApplication_PauseStateChanged;
+    }
+
     private void EditorApplication_PauseStateChanged(PauseState obj) {
         if (this.eds3client != null) {
             if (obj == PauseState.Paused) {
@@ -1075,6 +1097,7 @@ public class MainCntrl : MonoBehaviour {
             }
         }
     }
+#endif
 
     public static bool IsNetworkingOn() {
         return Utils.NETWORKING_ON;

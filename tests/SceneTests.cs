@@ -131,12 +131,17 @@ public class SceneTests {
         Assert.Contains("Name: Arena Id: " + mc.arenaGowu.GetId(), output.ToString());
         Assert.Contains("Name: SpawnPoints Id: " + mc.spawnPointsGowu.GetId(), output.ToString());
 
+        output = new StringWriter();
+        Console.SetOut(output);
         foreach (int state in new int[] { 4, 0, 6, 5, 7, 2, 1, 8, -1 }) {
             MainCntrl.GameState expected = state >= 0 && state <= 7 ? (MainCntrl.GameState)state : MainCntrl.GameState.STATE_DUN_GEN_SEED;
             mc.AddMessage(ChangeState(state));
             host.Command("frames 1");
             Assert.Equal(expected, mc.gameStateCurrent);
         }
+        Console.SetOut(console);
+        // A message whose state change swaps the queue must not break the frame that handles it.
+        Assert.DoesNotContain("Exception", output.ToString());
         host.Command("quit");
     }
 

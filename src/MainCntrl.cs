@@ -493,17 +493,17 @@ public class MainCntrl : MonoBehaviour {
                     foreach (int key in keys) {
                         GameObjectWrapperUnity gowuTemp = (GameObjectWrapperUnity)gameObjectsDict[key];
                         if (gowuTemp.GetPlayerId() == gows[i].GetPlayerId() && gowuTemp.GetTypeId() == (int)GameObjectWrapperUnityTypeId.PLAYER_CHAR) {
-                            GameObject gotemp = gowuTemp.GetInstance();
+                            GameObject goTemp = gowuTemp.GetInstance();
                             gameObjectsDict.Remove(key);
                             gom.GetGameObjects().Remove(key);
-                            GameObjectMarkerUnity tempmu = gotemp.GetComponent<GameObjectMarkerUnity>();
-                            if (tempmu != null) {
-                                if (tempmu.gowu != null) {
-                                    gom.GetNameToGameObjectId().Remove(tempmu.objName);
+                            GameObjectMarkerUnity gmuTemp = goTemp.GetComponent<GameObjectMarkerUnity>();
+                            if (gmuTemp != null) {
+                                if (gmuTemp.gowu != null) {
+                                    gom.GetNameToGameObjectId().Remove(gmuTemp.objName);
                                 }
                             }                                
-                            GameObject.Destroy(gotemp);
-                            this.RemoveDestroyedObjectFromScene(gotemp);
+                            GameObject.Destroy(goTemp);
+                            this.RemoveDestroyedObjectFromScene(goTemp);
                             break;
                         }
                     }
@@ -533,9 +533,9 @@ public class MainCntrl : MonoBehaviour {
                         // The test is on the incoming entry's type, not on the local object, so
                         // every object owned by that player is removed when the type is DEAD.
                         if (gowuTemp.GetPlayerId() == gows[i].GetPlayerId() && gows[i].GetTypeId() == (int)GameObjectWrapperUnityTypeId.DEAD) {
-                            GameObject go20 = gowuTemp.GetInstance();
-                            GameObject.Destroy(go20);
-                            this.RemoveDestroyedObjectFromScene(go20);
+                            GameObject goTemp = gowuTemp.GetInstance();
+                            GameObject.Destroy(goTemp);
+                            this.RemoveDestroyedObjectFromScene(goTemp);
                         }
                     }
                     gameObjectsDict = new Dictionary<int, GameObjectWrapper>(this.GetGOM().GetNetworkGameObjects());
@@ -543,9 +543,9 @@ public class MainCntrl : MonoBehaviour {
                     foreach (int key in keys) {
                         GameObjectWrapperUnity gowuTemp = (GameObjectWrapperUnity)gameObjectsDict[key];
                         if (gowuTemp.GetPlayerId() == gows[i].GetPlayerId() && gows[i].GetTypeId() == (int)GameObjectWrapperUnityTypeId.DEAD) {
-                            GameObject go20 = gowuTemp.GetInstance();
-                            GameObject.Destroy(go20);
-                            this.RemoveDestroyedObjectFromScene(go20);
+                            GameObject goTemp = gowuTemp.GetInstance();
+                            GameObject.Destroy(goTemp);
+                            this.RemoveDestroyedObjectFromScene(goTemp);
                         }
                     }
 

@@ -390,7 +390,7 @@ public class MainCntrl : MonoBehaviour {
                             
                             go.transform.position = new Vector3(gowu.GetX(), gowu.GetY(), gowu.GetZ());
                             go.transform.rotation = new Quaternion(gowu.GetRotX(), gowu.GetRotY(), gowu.GetRotZ(), gowu.GetRotW());
-                            gmu = go.AddComponent<GameObjectMarkerUnity>() as GameObjectMarkerUnity;
+                            gmu = go.AddComponent<GameObjectMarkerUnity>();
                             gmu.gowu = gowu;
                             gmu.objName = objectLabel;
                             rigidbody = go.GetComponent<Rigidbody>();
@@ -474,7 +474,7 @@ public class MainCntrl : MonoBehaviour {
                             go = this.AddGameObjectToScene(gowu, false, objectLabel, false);
                             go.transform.position = new Vector3(gowu.GetX(), gowu.GetY(), gowu.GetZ());
                             go.transform.rotation = new Quaternion(gowu.GetRotX(), gowu.GetRotY(), gowu.GetRotZ(), gowu.GetRotW());
-                            gmu = go.AddComponent<GameObjectMarkerUnity>() as GameObjectMarkerUnity;
+                            gmu = go.AddComponent<GameObjectMarkerUnity>();
                             gmu.gowu = gowu;
                             gmu.objName = objectLabel;
                             rigidbody = go.GetComponent<Rigidbody>();
@@ -612,7 +612,7 @@ public class MainCntrl : MonoBehaviour {
                     vec3 = go.transform.position;
                     // Fall speed is the base speed plus the growing timer value. For example, 5 +
                     // 2 at 60 fps moves the player down about 0.117 per frame.
-                    vec3.y -= (float)((this.velocityDown + this.sprenGravity.GetVal()) * Time.deltaTime);
+                    vec3.y -= (this.velocityDown + this.sprenGravity.GetVal()) * Time.deltaTime;
                     // Landing clamps the player to the floor and resets the fall acceleration.
                     if (vec3.y <= this.floor) {
                         vec3.y = this.floor;
@@ -639,7 +639,7 @@ public class MainCntrl : MonoBehaviour {
                         velBoost = 0;
                         this.sprenBoost.Stop();
                     }
-                    vec3.y += (float)((velBoost) * Time.deltaTime);
+                    vec3.y += velBoost * Time.deltaTime;
                     go.transform.position = vec3;
                 }
             }
@@ -1149,7 +1149,7 @@ public class MainCntrl : MonoBehaviour {
         // Registered as the player character and not added to the regular object table.
         go = this.AddGameObjectToScene(this.playerCharGowu, true, this.playerCharLabel, true);
 
-        GameObjectMarkerUnity gmu = go.AddComponent<GameObjectMarkerUnity>() as GameObjectMarkerUnity;
+        GameObjectMarkerUnity gmu = go.AddComponent<GameObjectMarkerUnity>();
         gmu.gowu = this.playerCharGowu;
         gmu.objName = this.playerCharLabel;
         // The height is fixed at DEFAULT_Y, and only the spawn point's X and Z are used.

@@ -330,7 +330,6 @@ public class MainCntrl : MonoBehaviour {
         long tempTime = 0;
 
         gom = this.GetGOM();
-        gows = null;
         // Snapshot the inbound batch and clear it under a lock, so the network thread can fill the
         // next batch while this one is processed.
         lock (gom.GetInNetworkGameObjects().Values) {
@@ -1133,7 +1132,7 @@ public class MainCntrl : MonoBehaviour {
         GameObject go = null;
         Rigidbody rigidbody = null;
         // Because the test is > 0, player 1 also maps to child 0.
-        if ((this.playerId - 1) < this.spawnPointsGowu.GetInstance().transform.childCount && (this.playerId - 1) > 0) {
+        if ((this.playerId - 1) < spawnPointCount && (this.playerId - 1) > 0) {
             spawnPoint = this.spawnPointsGowu.GetInstance().transform.GetChild((this.playerId - 1));
         }else {
             spawnPoint = this.spawnPointsGowu.GetInstance().transform.GetChild(0);
@@ -1248,7 +1247,7 @@ public class MainCntrl : MonoBehaviour {
 
     /// <summary>
     /// args layout: 0 source object, 1 spawned bullet, 2 gravity flag, 3 player id, 4 marker, 5 id.
-    /// The id at index 5 is read but replaced by a new one.
+    /// The id at index 5 is not used; the bullet gets a new one.
     /// </summary>
     public void AddBulletToScene(object[] args) {
         GameObject go = (GameObject)args[0];
@@ -1256,7 +1255,6 @@ public class MainCntrl : MonoBehaviour {
         bool enableGravity = (bool)args[2];
         int playerId = (int)args[3];
         GameObjectMarkerUnity gmu = (GameObjectMarkerUnity)args[4];
-        int id = (int)args[5];
         GameObjectWrapperUnity gowu = new GameObjectWrapperUnity(go, enableGravity, playerId);
         gmu.gowu = gowu;
         gowu.SetMode(GameObjectWrapperDefault.Mode2Int(GameObjectWrapperDefault.GameObjectWrapperMode.ENUM_MOVABLE));
@@ -1284,7 +1282,6 @@ public class MainCntrl : MonoBehaviour {
         bool enableGravity = (bool)args[2];
         int playerId = (int)args[3];
         GameObjectMarkerUnity gmu = (GameObjectMarkerUnity)args[4];
-        int id = (int)args[5];
         GameObjectWrapperUnity gowu = new GameObjectWrapperUnity(go, enableGravity, playerId);
         gmu.gowu = gowu;
         gmu.objName = this.name;

@@ -1126,7 +1126,7 @@ public class MainCntrl : MonoBehaviour {
     //
     public void AddPlayerCharToScene() {
         // Spawn points are the children of the spawn root. Player id N uses child N-1, except that
-        // ids below 3 and ids past the end all use child 0.
+        // ids below 2 and ids past the end all use child 0.
         int spawnPointCount = this.spawnPointsGowu.GetInstance().transform.childCount;
         Transform spawnPoint = null;
         GameObject go = null;

@@ -208,15 +208,15 @@ public class MainCntrl : MonoBehaviour {
             // Mode 3 has no named constant here. The arena and the spawn points both use it with
             // type LEVEL.
             this.arenaGowu.SetMode(3);
-            this.arenaGowu.SetTypeId(3);
+            this.arenaGowu.SetTypeId((int)GameObjectWrapperUnityTypeId.LEVEL);
 
             this.playerCharGowu = new GameObjectWrapperUnity(this.playerCharPrefab, true);
-            this.playerCharGowu.SetMode(1);
-            this.playerCharGowu.SetTypeId(0);
+            this.playerCharGowu.SetMode(MODE_MOVABLE);
+            this.playerCharGowu.SetTypeId((int)GameObjectWrapperUnityTypeId.PLAYER_CHAR);
 
             this.spawnPointsGowu = new GameObjectWrapperUnity(this.spawnPointsPrefab, false);
             this.spawnPointsGowu.SetMode(3);
-            this.spawnPointsGowu.SetTypeId(3);
+            this.spawnPointsGowu.SetTypeId((int)GameObjectWrapperUnityTypeId.LEVEL);
 
             this.menuGameOver.gameObject.SetActive(false);
             this.menuGameOver.GetComponent<MenuGameOver>().SetMainCntrl(this);
